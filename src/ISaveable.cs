@@ -1,0 +1,5 @@
+public interface ISaveable<T>
+{
+    T GetT();
+    void SetT(T type);
+}
