@@ -1,4 +1,3 @@
-using _Project.Scripts.Gameplay.Features.Enemies.Core.Enemy;
 using _Project.Scripts.Gameplay.Features.Player;
 using DG.Tweening;
 using UnityEngine;
@@ -19,6 +18,7 @@ public class GameplayBootstrap : MonoBehaviour
 
     [SerializeField] private GameResultViewer _gameResultViewer;
     [SerializeField] private DataHandler _dataHandler;
+    [SerializeField] private _Project.Scripts.Gameplay.Features.Health.Health _playerHealth;
 
 
 
@@ -39,6 +39,9 @@ public class GameplayBootstrap : MonoBehaviour
         if (_inputHandler != null)
             _inputHandler.OnPaused += OnPaused;
 
+        if (_playerHealth != null)
+            _playerHealth.OnDeath += EndGame;
+
         // Every listed button plays the confirm sound; a null entry in the array throws here.
         foreach (var button in _buttonsOnScene)
         {
@@ -51,6 +54,9 @@ public class GameplayBootstrap : MonoBehaviour
         if (_inputHandler != null)
             _inputHandler.OnPaused -= OnPaused;
 
+        if (_playerHealth != null)
+            _playerHealth.OnDeath -= EndGame;
+
         foreach (var button in _buttonsOnScene)
         {
             button.onClick.RemoveListener(OnConfirm);
@@ -59,7 +65,7 @@ public class GameplayBootstrap : MonoBehaviour
 
     private void OnConfirm()
     {
-        _audioSystem.Play("Confirm", AudioSourceType.EFFECTS, randomize: true);
+        _audioSystem.Play("Confirm", AudioSourceType.EFFECTS);
     }
 
     private void OnPaused()

@@ -26,7 +26,7 @@ public class ParasiteViewer : BaseViewer
         foreach (var buff in _pricesConfig.BuffPrices)
         {
             if (_parasite.CheckBuff(buff) == false) continue;
-            if (_parasite.GetPartForBuffToApply(buff) == PartOnBuffValue.None) continue;
+            if (_parasite.GetPartForBuffToApply(buff) == BodyPart.None) continue;
             
             CreateBuffButton(buff);
         }

@@ -13,6 +13,7 @@ namespace _Project.Scripts.Gameplay.Features.Health
         [SerializeField] private float _maxHealth = 100f;
         [SerializeField] private float _startHealth = 100f;
         public float CurrentHealth => _currentHealth;
+        public float MaxHealth => _maxHealth;
         
         public event Action<float, float> OnHealthChanged = delegate { };
 

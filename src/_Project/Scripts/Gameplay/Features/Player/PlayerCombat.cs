@@ -31,6 +31,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         public bool IsBlocking => _isBlocking;
         public bool IsAttack => _isAttack;
+        public void ChangeAttackDamage(int amount) => _attackDamage += amount;
 
         private HashSet<Collider> _hitEnemies = new HashSet<Collider>();
         private InputHandler _inputHandler;
