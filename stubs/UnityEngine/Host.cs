@@ -249,9 +249,9 @@ namespace UnityEngine
             {
                 if (go.activeInHierarchy) Deactivate(go);
                 foreach (var child in go.transform._children.ToList()) DestroyNow(child.gameObject);
-                foreach (var c in go._components.ToList()) DestroyNow(c);
+                foreach (var c in go._components.Where(c => c is not Transform).ToList()) DestroyNow(c);
                 go.transform._parent?._children.Remove(go.transform);
-                go._destroyed = true;
+                go._destroyed = go.transform._destroyed = true;
                 _objects.Remove(go);
                 return;
             }

@@ -76,15 +76,12 @@ namespace UnityEngine
         {
             get
             {
-                Vector3 min = Vector3.one * float.MaxValue, max = Vector3.one * float.MinValue;
-                for (int i = 0; i < 8; i++)
-                {
-                    var corner = center + Vector3.Scale(size / 2f, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
-                    var w = transform.TransformPoint(corner);
-                    min = Vector3.Min(min, w);
-                    max = Vector3.Max(max, w);
-                }
-                return (min, max);
+                var rotation = transform.rotation;
+                var half = Vector3.Scale(transform.lossyScale, size) / 2f;
+                var c = transform.TransformPoint(center);
+                Vector3 x = rotation * new Vector3(half.x, 0, 0), y = rotation * new Vector3(0, half.y, 0), z = rotation * new Vector3(0, 0, half.z);
+                var e = new Vector3(Math.Abs(x.x) + Math.Abs(y.x) + Math.Abs(z.x), Math.Abs(x.y) + Math.Abs(y.y) + Math.Abs(z.y), Math.Abs(x.z) + Math.Abs(y.z) + Math.Abs(z.z));
+                return (c - e, c + e);
             }
         }
     }
@@ -138,7 +135,14 @@ namespace UnityEngine
         {
             var old = transform.position;
             transform.position = at + Vector3.up * StepOffset;
-            bool blocked = Physics.Live().Any(c => !c.isTrigger && c.GetComponentInParent<CharacterController>() != this && c.Bounds.max.y > at.y + StepOffset && Overlaps(c));
+            var (min, max) = Bounds;
+            bool blocked = Physics.Live().Any(c =>
+            {
+                if (c.isTrigger || c == this) return false;
+                var (cMin, cMax) = c.Bounds;
+                return cMax.y > at.y + StepOffset && cMin.x <= max.x && min.x <= cMax.x && cMin.y <= max.y && min.y <= cMax.y &&
+                       cMin.z <= max.z && min.z <= cMax.z && c.GetComponentInParent<CharacterController>() != this && Overlaps(c);
+            });
             transform.position = old;
             return blocked;
         }
