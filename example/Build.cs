@@ -94,7 +94,7 @@ namespace Example
             Go("EventSystem").Add<EventSystem>();
             var sources = Go("AudioSystem");
             AudioSource Source(string name) => Go(name, sources.transform).Add<AudioSource>();
-            audio = sources.Add<AudioSystem>("_audiosConfigs", new[] { Scenes.Audio }, "_musicSource", Source("Music"),
+            audio = sources.Add<AudioSystem>("_audiosConfigs", new[] { Scenes.Audio }, "_musicSource", Set(Source("Music"), "loop", true),
                 "_soundsSource", Source("Sounds"), "_effectsSource", Source("Effects"));
             save = Go("SaveSystem").Add<_Project.Scripts.Utilities.SaveSystem.SaveSystem>();
             Set(audio, "_saveSystem", save);

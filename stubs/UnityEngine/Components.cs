@@ -29,10 +29,10 @@ namespace UnityEngine
         public float minDistance = 1f;
         public float maxDistance = 500f;
 
-        private static void Print(string source, AudioClip clip, float volume) =>
-            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[sound] {0} plays {1} at volume {2:0.##}", source, clip.name, volume));
+        private static void Print(string source, AudioClip clip, float volume, bool looping = false) =>
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[sound] {0} plays {1} at volume {2:0.##}{3}", source, clip.name, volume, looping ? ", looping" : ""));
 
-        public void Play() { if (clip != null) Print(name, clip, volume); }
+        public void Play() { if (clip != null) Print(name, clip, volume, loop); }
         public void PlayOneShot(AudioClip audioClip) => Print(name, audioClip, volume);
         public static void PlayClipAtPoint(AudioClip audioClip, Vector3 position, float volume) =>
             Print("point " + position, audioClip, volume);
