@@ -158,7 +158,7 @@ namespace Tests
             }
             finally { Console.SetOut(console); }
             Assert.Equal("[sound] Sounds plays Confirm at volume 0.6\n[sound] point (1.00, 2.00, 3.00) plays Confirm at volume 0.8\n" +
-                "[sound] 3D Audio - Confirm plays Confirm at volume 0.6\n[sound] Music plays Confirm at volume 0.5\n", output.ToString());
+                "[sound] 3D Audio - Confirm plays Confirm at volume 0.6\n[sound] Music plays Confirm at volume 0.5, looping\n", output.ToString());
             Assert.Equal("Confirm", music.clip.name);
             Run("wait 0.35");
             Assert.DoesNotContain(Host.Objects, go => go.name == "3D Audio - Confirm");
