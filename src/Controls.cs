@@ -9,6 +9,7 @@ public class Controls : IDisposable
 {
     private const string KeyboardAndMouseGroup = "Keyboard&Mouse";
     private const string GamepadGroup = "Gamepad";
+    private const string BothGroups = KeyboardAndMouseGroup + ";" + GamepadGroup;
 
     private readonly InputActionMap _uiMap = new InputActionMap("UI");
     private readonly InputActionMap _playerMap = new InputActionMap("Player");
@@ -80,13 +81,14 @@ public class Controls : IDisposable
 
         public PlayerActions(InputActionMap map)
         {
+            // Move stays bound in both schemes: it is how InputHandler sees which device is used.
             Move = map.AddAction("Move");
             Move.AddCompositeBinding("2DVector")
-                .With("Up", "<Keyboard>/w", groups: KeyboardAndMouseGroup)
-                .With("Down", "<Keyboard>/s", groups: KeyboardAndMouseGroup)
-                .With("Left", "<Keyboard>/a", groups: KeyboardAndMouseGroup)
-                .With("Right", "<Keyboard>/d", groups: KeyboardAndMouseGroup);
-            Move.AddBinding("<Gamepad>/leftStick", groups: GamepadGroup);
+                .With("Up", "<Keyboard>/w", groups: BothGroups)
+                .With("Down", "<Keyboard>/s", groups: BothGroups)
+                .With("Left", "<Keyboard>/a", groups: BothGroups)
+                .With("Right", "<Keyboard>/d", groups: BothGroups);
+            Move.AddBinding("<Gamepad>/leftStick", groups: BothGroups);
 
             Look = map.AddAction("Look");
             Look.AddBinding("<Mouse>/position", groups: KeyboardAndMouseGroup);
