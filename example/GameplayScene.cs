@@ -29,7 +29,7 @@ namespace Example
             Buff("Живучесть", "Здоровье +50", 15, BuffType.Health, 50, new[] { BodyPart.EyeLeft }, BodyPart.Body),
             Buff("Скорость", "Быстрые ноги", 20, BuffType.Speed, 1, new[] { BodyPart.ArmLeft }, BodyPart.LegLeft, BodyPart.LegRight),
             Buff("Слабость", "Урон -5", 5, BuffType.Damage, -5, new BodyPart[0], BodyPart.ArmLeft, BodyPart.ArmRight),
-            Buff("Хромота", "Медленные ноги", 5, BuffType.Speed, -0.2f, new BodyPart[0], BodyPart.LegLeft, BodyPart.LegRight),
+            Buff("Хрупкость", "Здоровье -20", 5, BuffType.Health, -20, new BodyPart[0], BodyPart.Body),
         };
 
         private static readonly PricesConfig Prices = Asset<PricesConfig>("PricesConfig", "_buffPrices", Buffs);
@@ -168,7 +168,7 @@ namespace Example
             var head = Drawn(Go("HeadOnly", model.transform));
             var attackPoint = Go("AttackPoint", model.transform, new Vector3(0, 1, 1));
             var health = player.AddComponent<Health>();
-            var movement = player.Add<PlayerMovement>("_playerCamera", camera, "_playerModel", model.transform, "_headObject", head,
+            var movement = player.Add<PlayerMovement>("_playerCamera", camera, "_playerModel", player.transform, "_headObject", head,
                 "_zombieObject", body, "_inputHandler", input, "_cameraTarget", cameraTarget.transform);
             var combat = player.Add<PlayerCombat>("_attackPoint", attackPoint.transform, "_trailRenderer", Go("Trail", attackPoint.transform).AddComponent<TrailRenderer>(),
                 "_enemyLayers", (LayerMask)((1 << EnemyLayer) | (1 << PropLayer)), "_reloadAmount", Image("ReloadBar", ui, Color.green));

@@ -74,8 +74,7 @@ namespace Tests
         public void BiteWithoutArmsHeadbuttAsHeadAlone()
         {
             StartRun();
-            Parts.RemoveBodyPart(BodyPart.ArmLeft);
-            Parts.RemoveBodyPart(BodyPart.ArmRight);
+            foreach (var part in new[] { BodyPart.ArmLeft, BodyPart.ArmRight, BodyPart.LegLeft, BodyPart.LegRight }) Parts.RemoveBodyPart(part);
             var enemy = Enemy(0, 1f);
             Swing();
             Assert.Equal(90, enemy.CurrentHealth);
@@ -137,8 +136,7 @@ namespace Tests
             Put(BodyPart.Body, "Живучесть");
             Assert.Equal(150, Hp.MaxHealth);
             Put(BodyPart.LegLeft, "Скорость");
-            Put(BodyPart.LegRight, "Хромота");
-            Assert.Equal(8, Movement.Speed, 3);
+            Put(BodyPart.LegRight, "Скорость");
             Put(BodyPart.LegRight, "Скорость");
             Assert.Equal(20, Movement.Speed, 3);
             Parts.RemoveBodyPart(BodyPart.LegRight);
@@ -263,7 +261,7 @@ namespace Tests
             StartRun();
             Player.transform.position = Object("Spikes").transform.position + new Vector3(0, -0.25f, 4);
             var output = Run("input Keyboard/s 1", "wait 1.5", "input Keyboard/s 0", "wait 1", "show Negative", "show Parasite");
-            Assert.Matches("sprite (ArmLeft|LegLeft)Negative", output);
+            Assert.Matches("sprite (ArmLeft|Body)Negative", output);
             Assert.Contains("Паразит 3", output);
         }
     }

@@ -93,7 +93,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
             if (_playerMovement.HasLeftArms ||
                 _playerMovement.HasRightArms ||
                 _playerMovement.IsHeadOnly ||
-                !hasArms)
+                _hasNoLimbs)
             {
                 HandleAttack();
             }
@@ -355,7 +355,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
             Vector3 playerPos = new Vector3(transform.position.x, 0, transform.position.z);
             Vector3 attackerPos = new Vector3(attackerPosition.x, 0, attackerPosition.z);
             Vector3 directionToAttacker = (attackerPos - playerPos).normalized;
-            Vector3 playerForward = new Vector3(_attackPoint.forward.x, 0, _attackPoint.forward.z).normalized;
+            Vector3 playerForward = new Vector3(transform.forward.x, 0, transform.forward.z).normalized;
 
             float angle = Vector3.Angle(playerForward, directionToAttacker);
 
