@@ -43,8 +43,6 @@ namespace UnityEngine
         internal readonly Dictionary<string, object> Values = new();
         public void SetFloat(string name, float value) => Values[name] = value;
         public void SetColor(string name, Color value) => Values[name] = value;
-        public float GetFloat(string name) => Values.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public Color GetColor(string name) => Values.TryGetValue(name, out var v) && v is Color c ? c : default;
     }
 
     public class Renderer : Component

@@ -384,11 +384,8 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene { public string name; }
-
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) => Host.RequestScene(sceneName);
-        public static Scene GetActiveScene() => new Scene { name = Host.ActiveScene };
     }
 }

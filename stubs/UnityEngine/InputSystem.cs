@@ -132,7 +132,6 @@ namespace UnityEngine.InputSystem
         public string name { get; }
         public bool enabled { get; private set; }
         public InputBinding? bindingMask { get; set; }
-        public event Action<CallbackContext> started = delegate { };
         public event Action<CallbackContext> performed = delegate { };
         public event Action<CallbackContext> canceled = delegate { };
 
@@ -183,15 +182,13 @@ namespace UnityEngine.InputSystem
                 _value = value;
                 if (pressed == _pressed) return;
                 _pressed = pressed;
-                if (pressed) { _performedFrame = Time.frameCount; started(context); performed(context); }
+                if (pressed) { _performedFrame = Time.frameCount; performed(context); }
                 else canceled(context);
                 return;
             }
             if (value == _value) return;
-            bool wasActuated = _value != Vector2.zero;
             _value = value;
             if (value == Vector2.zero) { canceled(context); return; }
-            if (!wasActuated) started(context);
             _performedFrame = Time.frameCount;
             performed(context);
         }

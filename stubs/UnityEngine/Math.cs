@@ -27,7 +27,6 @@ namespace UnityEngine
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static int RoundToInt(float f) => (int)Math.Round(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
     }
 
     public struct Vector2 : IEquatable<Vector2>

@@ -17,7 +17,6 @@ namespace UnityEngine
         [NonSerialized] private readonly int _id = ++_nextId;
         public string name;
 
-        public int GetInstanceID() => _id;
         public override string ToString() => name;
 
         private static bool IsNull(Object o) => o is null || o._destroyed;
@@ -160,7 +159,7 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) => Host.CancelInvoke(this, methodName);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [NonSerialized] internal Transform _parent;
         [NonSerialized] internal readonly List<Transform> _children = new();
@@ -169,9 +168,7 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform parent { get => _parent; set => SetParent(value); }
-        public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
-        public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
 
         public Vector3 lossyScale => _parent is null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
         public Quaternion rotation
@@ -218,8 +215,6 @@ namespace UnityEngine
             }
             if (wasActive != gameObject.activeInHierarchy) Host.ActivationChanged(gameObject, !wasActive);
         }
-
-        public Transform Find(string n) => _children.FirstOrDefault(c => c.name == n && !c._destroyed);
     }
 
     public class RectTransform : Transform

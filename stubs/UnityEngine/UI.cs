@@ -115,24 +115,13 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        [Serializable] public class SliderEvent : UnityEvent<float> { }
-        public float minValue;
-        public float maxValue = 1f;
-        public SliderEvent onValueChanged = new();
         [SerializeField] private float _value;
-        public float value
-        {
-            get => _value;
-            set { var v = Mathf.Clamp(value, minValue, maxValue); if (v == _value) return; _value = v; onValueChanged.Invoke(v); }
-        }
+        public float value { get => _value; set => _value = Mathf.Clamp01(value); }
     }
 
     public class Toggle : Selectable
     {
-        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-        public ToggleEvent onValueChanged = new();
-        [SerializeField] private bool _isOn;
-        public bool isOn { get => _isOn; set { if (value == _isOn) return; _isOn = value; onValueChanged.Invoke(value); } }
+        public bool isOn;
     }
 }
 
@@ -152,15 +141,9 @@ namespace TMPro
     public class TMP_Dropdown : Selectable
     {
         [Serializable] public class OptionData { public string text; }
-        [Serializable] public class DropdownEvent : UnityEngine.Events.UnityEvent<int> { }
         public List<OptionData> options = new();
-        public DropdownEvent onValueChanged = new();
         [SerializeField] private int _value;
-        public int value
-        {
-            get => _value;
-            set { var v = Mathf.Clamp(value, 0, Math.Max(options.Count - 1, 0)); if (v == _value) return; _value = v; onValueChanged.Invoke(v); }
-        }
+        public int value { get => _value; set => _value = Mathf.Clamp(value, 0, Math.Max(options.Count - 1, 0)); }
         public void ClearOptions() { options.Clear(); _value = 0; }
         public void AddOptions(List<string> texts) => options.AddRange(texts.Select(t => new OptionData { text = t }));
         public void RefreshShownValue() { }
