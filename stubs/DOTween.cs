@@ -66,7 +66,8 @@ namespace DG.Tweening
 
         internal override void Apply(float t)
         {
-            if (!started || startup != null) { startup?.Invoke(); startup = null; }
+            startup?.Invoke();
+            startup = null;
             apply(Eased(ease, duration > 0 ? t / duration : 1f));
         }
     }
@@ -153,11 +154,8 @@ namespace DG.Tweening
 
     public static class DOVirtual
     {
-        public static Tween Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
-        {
-            float value = from;
-            return DOTween.To(null, () => from, v => onVirtualUpdate(value = v), to, duration);
-        }
+        public static Tween Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate) =>
+            DOTween.To(null, () => from, v => onVirtualUpdate(v), to, duration);
 
         public static Tween Vector3(Vector3 from, Vector3 to, float duration, TweenCallback<Vector3> onVirtualUpdate) =>
             DOTween.To(null, () => from, v => onVirtualUpdate(v), to, duration);
@@ -181,7 +179,6 @@ namespace DG.Tweening
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T From<T>(this T t, float fromValue) where T : Tweener { t.from(fromValue); return t; }
-        public static T Play<T>(this T t) where T : Tween => t;
     }
 
     public static class ShortcutExtensions

@@ -151,20 +151,18 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic;
-        public bool useGravity = true;
-        public float mass = 1f;
         public Vector3 velocity;
         public Vector3 angularVelocity;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) =>
-            velocity += force / mass * (mode == ForceMode.Impulse ? 1f : Time.fixedDeltaTime);
+            velocity += force * (mode == ForceMode.Impulse ? 1f : Time.fixedDeltaTime);
 
-        public void AddTorque(Vector3 torque) => angularVelocity += torque / mass * Time.fixedDeltaTime;
+        public void AddTorque(Vector3 torque) => angularVelocity += torque * Time.fixedDeltaTime;
 
         internal void Step(float dt)
         {
             if (isKinematic) return;
-            if (useGravity) velocity += Physics.gravity * dt;
+            velocity += Physics.gravity * dt;
             var p = transform.position + velocity * dt;
             if (p.y < 0f) { p.y = 0f; velocity = new Vector3(velocity.x * 0.8f, 0f, velocity.z * 0.8f); angularVelocity *= 0.8f; }
             transform.position = p;
