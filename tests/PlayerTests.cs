@@ -41,12 +41,19 @@ namespace Tests
             return enemy.GetComponent<Health>();
         }
 
+        /// <summary>Takes the dungeon's enemies away, so none that wanders in stops the player's walk.</summary>
+        static void Alone()
+        {
+            foreach (var enemy in UnityEngine.Object.FindObjectsByType<EnemyMovement>(FindObjectsSortMode.None)) UnityEngine.Object.Destroy(enemy.gameObject);
+        }
+
         static void Swing() => Run("input Mouse/leftButton 1", "wait 0.1", "input Mouse/leftButton 0", "wait 1");
 
         [Fact]
         public void MoveAcceleratesLookTurnsAndStepsAlternate()
         {
             StartRun();
+            Alone();
             var output = Run("input Mouse/position 960 100", "input Keyboard/d 1", "wait 1");
             var at = Player.transform.position;
             Assert.InRange(at.x, 3f, 5.9f);
@@ -108,7 +115,7 @@ namespace Tests
             Assert.DoesNotMatch(@"object (Head|Eye|Ear)\w* at", output);
             Assert.Contains("object Body at", output);
             Assert.Equal(5, Host.Objects.Count(g => g.name == "Piece(Clone)"));
-            Assert.Equal(1f, Find<UnityEngine.Rendering.Volume>().weight);
+            Assert.Contains("volume BadVision: weight 1", output);
             Assert.Contains("button Restart", output);
         }
 
@@ -149,6 +156,7 @@ namespace Tests
         public void MovementModeFollowsBody()
         {
             StartRun();
+            Alone();
             var cc = Player.GetComponent<CharacterController>();
             foreach (var (lost, min, max, height) in new[] { (new[] { BodyPart.LegLeft }, 2.5f, 4f, 3f), (new[] { BodyPart.LegRight }, 0.3f, 1f, 0.8f),
                          (new[] { BodyPart.ArmLeft, BodyPart.ArmRight }, 0.5f, 3f, 0.8f), (new[] { BodyPart.Body }, 2.5f, 5f, 0f) })
