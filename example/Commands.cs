@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.Rendering;
 using UnityEngine.UI;
 
 namespace Example
@@ -103,7 +104,7 @@ namespace Example
                             lines.Add($"button {go.name}: {(button.IsInteractable() ? "takes clicks" : "no clicks")}");
                             break;
                         case Image image when image.enabled && image.color.a > 0.01f && go.GetComponent<Button>() == null:
-                            lines.Add($"image {go.name}: fill {F(image.fillAmount)}, colour {image.color}{(image.sprite != null ? ", sprite " + image.sprite.name : "")}");
+                            lines.Add($"image {go.name}: fill {F(image.fillAmount)}, colour {image.color}{(image.sprite != null ? ", sprite " + image.sprite.name : "")} at {go.transform.position}");
                             break;
                         case Slider slider:
                             lines.Add($"slider {go.name}: {F(slider.value)}");
@@ -115,7 +116,17 @@ namespace Example
                             lines.Add($"dropdown {go.name}: {string.Join(", ", dropdown.options.Select((o, i) => i == dropdown.value ? $"[{o.text}]" : o.text))}");
                             break;
                         case Renderer renderer when renderer.enabled:
-                            lines.Add($"object {go.name} at {go.transform.position}");
+                            var block = new MaterialPropertyBlock();
+                            renderer.GetPropertyBlock(block);
+                            lines.Add($"object {go.name} at {go.transform.position}" +
+                                      (block.Values.TryGetValue("_EmissionColor", out var emission) ? $", emission colour {emission}" : "") +
+                                      (block.Values.TryGetValue("_EmissionIntensity", out var intensity) ? $", emission intensity {F((float)intensity)}" : ""));
+                            break;
+                        case Animator animator when animator.enabled:
+                            lines.Add($"animator {go.name}: {string.Join(", ", animator._parameters.Select(p => $"{p.Key} {(p.Value is float f ? F(f) : p.Value)}"))}");
+                            break;
+                        case Volume volume when volume.enabled:
+                            lines.Add($"volume {go.name}: weight {F(volume.weight)}");
                             break;
                     }
                 }

@@ -114,7 +114,7 @@ namespace Tests
             UntilAttack();
             Run("input Mouse/leftButton 1", "wait 0.1", "input Mouse/leftButton 0", "wait 0.7");
             Assert.True(enemy.transform.position.z > 3.5f);
-            Run("wait 1");
+            Assert.Contains("emission colour RGBA(0.00, 0.00, 0.00, 0.00)", Run("wait 1", "show Model"));
             Assert.Equal(100f, PlayerHealth.CurrentHealth);
             Assert.Equal(80f, enemy.GetComponent<Health>().CurrentHealth);
         }

@@ -85,7 +85,7 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private static readonly Dictionary<int, string> _names = new();
-        [NonSerialized] private readonly Dictionary<string, object> _parameters = new();
+        [NonSerialized] internal readonly Dictionary<string, object> _parameters = new();
 
         public static int StringToHash(string name)
         {
