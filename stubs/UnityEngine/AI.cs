@@ -9,7 +9,6 @@ namespace UnityEngine.AI
     public struct NavMeshHit
     {
         public Vector3 position;
-        public float distance;
     }
 
     public static class NavMesh
@@ -24,7 +23,7 @@ namespace UnityEngine.AI
             {
                 var p = new Vector3(Mathf.Clamp(sourcePosition.x, min.x, max.x), max.y, Mathf.Clamp(sourcePosition.z, min.z, max.z));
                 float d = Vector3.Distance(p, sourcePosition);
-                if (d <= maxDistance && d < best) { best = d; hit = new NavMeshHit { position = p, distance = d }; }
+                if (d <= maxDistance && d < best) { best = d; hit = new NavMeshHit { position = p }; }
             }
             return best < float.MaxValue;
         }

@@ -66,7 +66,7 @@ namespace UnityEngine
         {
             Clear();
             _time = _fixedAccumulator = 0;
-            Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0;
+            Time.time = Time.deltaTime = 0;
             Time.frameCount = 0;
             Time.timeScale = 1f;
             QuitRequested = false;
@@ -95,11 +95,9 @@ namespace UnityEngine
         public static void Step(float dt)
         {
             SynchronizationContext.SetSynchronizationContext(_context);
-            Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt * Time.timeScale;
             _time += Time.deltaTime;
             Time.time = (float)_time;
-            Time.unscaledTime += dt;
             Time.frameCount++;
 
             foreach (var mb in Behaviours.ToList())

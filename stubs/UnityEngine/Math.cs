@@ -19,12 +19,10 @@ namespace UnityEngine
         public static float Abs(float f) => Math.Abs(f);
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
-        public static float Min(float a, float b) => a < b ? a : b;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static int RoundToInt(float f) => (int)Math.Round(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
     }
@@ -34,7 +32,6 @@ namespace UnityEngine
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
-        public static Vector2 one => new Vector2(1, 1);
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => Mathf.Sqrt(sqrMagnitude);
         public Vector2 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
@@ -82,7 +79,6 @@ namespace UnityEngine
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => Mathf.Sqrt(sqrMagnitude);
         public Vector3 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
-        public void Normalize() => this = normalized;
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
@@ -218,11 +214,6 @@ namespace UnityEngine
         public static Color green => new Color(0, 1, 0, 1);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
         public static Color clear => new Color(0, 0, 0, 0);
-        public static Color Lerp(Color x, Color y, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-        }
         public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
         public static bool operator ==(Color x, Color y) => Math.Abs(x.r - y.r) + Math.Abs(x.g - y.g) + Math.Abs(x.b - y.b) + Math.Abs(x.a - y.a) < 1e-5f;
         public static bool operator !=(Color x, Color y) => !(x == y);

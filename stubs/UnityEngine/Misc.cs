@@ -19,10 +19,8 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
     }
@@ -49,7 +47,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine("[log] " + message);
         public static void LogError(object message) => Console.WriteLine("[error] " + message);
         public static void LogException(Exception e) => Console.WriteLine("[exception] " + e);
     }

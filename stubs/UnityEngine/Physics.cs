@@ -12,8 +12,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider;
-        public Vector3 point;
-        public float distance;
         public Transform transform => collider?.transform;
     }
 
@@ -219,7 +217,7 @@ namespace UnityEngine
                     far = Math.Min(far, Math.Max(t1, t2));
                     miss = near > far;
                 }
-                if (!miss) yield return new RaycastHit { collider = c, distance = near, point = origin + d * near };
+                if (!miss) yield return new RaycastHit { collider = c };
             }
         }
 

@@ -61,9 +61,9 @@ namespace UnityEngine.EventSystems
     public class EventSystem : MonoBehaviour
     {
         public static EventSystem current { get; private set; }
-        public GameObject currentSelectedGameObject { get; private set; }
         private void OnEnable() => current = this;
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+        /// <summary>Nothing here navigates by the selection, so it is not kept.</summary>
+        public void SetSelectedGameObject(GameObject selected) { }
     }
 
     public class PointerEventData
