@@ -90,8 +90,8 @@ public class EnemyHealth : MonoBehaviour
         {
             // The agent is disabled before the kinematic body is moved down, so it cannot snap the
             // enemy back onto the navmesh while sinking.
-            _navMeshAgent.enabled = false;
             _navMeshAgent.ResetPath();
+            _navMeshAgent.enabled = false;
         }
 
         if (_rigidbody != null)

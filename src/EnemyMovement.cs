@@ -46,6 +46,7 @@ public class EnemyMovement : MonoBehaviour
     private MaterialPropertyBlock _propBlock;
     private Tween _knockbackTween;
     private Tween _flashTween;
+    private Coroutine _knockbackCoroutine;
     
     private bool _wasWalking;
     private bool _wasDetecting;
@@ -100,7 +101,9 @@ public class EnemyMovement : MonoBehaviour
         _knockbackTween?.Kill();
         _flashTween?.Kill();
 
-        StartCoroutine(DelayedKnockback(attackerPosition, knockbackForce, knockbackDuration, flashDuration));
+        if (_knockbackCoroutine != null)
+            StopCoroutine(_knockbackCoroutine);
+        _knockbackCoroutine = StartCoroutine(DelayedKnockback(attackerPosition, knockbackForce, knockbackDuration, flashDuration));
     }
 
     private IEnumerator DelayedKnockback(Vector3 attackerPosition, float knockbackForce, float knockbackDuration,

@@ -53,7 +53,7 @@ public class GameResultViewer : BaseViewer
         
         // Each label is followed by a zero line-height break, so its value is drawn right-aligned
         // on the same visual row; the text is later split on these breaks.
-        string fullText = $"Лучший уровень:<line-height=0>\n<align=right>{data?.CurrentLevel ?? 0}</align><line-height=1em>\n" +
+        string fullText = $"Лучший уровень:<line-height=0>\n<align=right>{data?.BestLevel ?? 0}</align><line-height=1em>\n" +
                           $"Убито врагов за последний забег:<line-height=0>\n<align=right>{data?.KillEnemyCount ?? 0}</align><line-height=1em>\n" +
                           $"Последнее время забега:<line-height=0>\n<align=right>{minutes:00}:{seconds:00}</align><line-height=1em>";
         

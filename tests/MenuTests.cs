@@ -198,6 +198,7 @@ namespace Tests
             var settings = File.ReadAllText(SaveFile("settings"));
             Assert.Contains("AudioSettings", settings);
             Assert.Contains("QualitySettings", settings);
+            Assert.Equal("not json", File.ReadAllText(SaveFile("settings") + ".bak"));
             Assert.Contains("У вас ещё не было забега!", Run("click Play", "wait 1", "show Data"));
         }
 

@@ -81,14 +81,18 @@ namespace Tests
         public void BiteWithoutArmsHeadbuttAsHeadAlone()
         {
             StartRun();
-            foreach (var part in new[] { BodyPart.ArmLeft, BodyPart.ArmRight, BodyPart.LegLeft, BodyPart.LegRight }) Parts.RemoveBodyPart(part);
+            foreach (var part in new[] { BodyPart.ArmLeft, BodyPart.ArmRight }) Parts.RemoveBodyPart(part);
             var enemy = Enemy(0, 1f);
             Swing();
             Assert.Equal(90, enemy.CurrentHealth);
+            foreach (var part in new[] { BodyPart.LegLeft, BodyPart.LegRight }) Parts.RemoveBodyPart(part);
+            Enemy(0, 1f);
+            Swing();
+            Assert.Equal(80, enemy.CurrentHealth);
             Parts.RemoveBodyPart(BodyPart.Body);
             Enemy(0, 1.5f);
             Swing();
-            Assert.Equal(75, enemy.CurrentHealth);
+            Assert.Equal(65, enemy.CurrentHealth);
         }
 
         [Fact]

@@ -95,8 +95,9 @@ namespace Tests
             StartRun();
             Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
             File.WriteAllText(SavePath, "{\"_entries\":[{\"_key\":\"GameSave\",\"_value\":\"{\\\"_bestLevel\\\":5,\\\"_lastTime\\\":9.0,\\\"_killEnemyCount\\\":7}\"}]}");
-            var output = EndRun("wait 5", "show Record");
+            var output = EndRun("wait 5", "show Record", "show Result");
             Assert.Contains("_bestLevel\\\":5,", File.ReadAllText(SavePath));
+            Assert.Contains("Лучший уровень:<line-height=0> / <align=right>5</align>", output);
             Assert.Contains("_killEnemyCount\\\":0}", File.ReadAllText(SavePath));
             Assert.Contains("P.S. Рекорд не побит", output);
         }

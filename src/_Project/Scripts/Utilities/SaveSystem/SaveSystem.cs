@@ -83,8 +83,8 @@ namespace _Project.Scripts.Utilities.SaveSystem
 
             if (File.Exists(fullPath))
             {
-                // If the existing file is unreadable, the error is logged and saving goes on with
-                // an empty container. That rewrites the file and drops every other key in it.
+                // If the existing file is unreadable, the error is logged, the file is kept beside
+                // as .bak and saving goes on with an empty container.
                 try
                 {
                     string existing = File.ReadAllText(fullPath);
@@ -93,6 +93,7 @@ namespace _Project.Scripts.Utilities.SaveSystem
                 catch (Exception e)
                 {
                     Debug.LogError(e.Message);
+                    File.Copy(fullPath, fullPath + ".bak", true);
                 }
             }
 

@@ -63,6 +63,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
                 _controls.Player.Block.canceled -= OnBlockCanceled;
                 _controls.Player.Pause.performed -= OnPausePerformed;
                 _controls.Disable();
+                _blockPressed = false;
             }
         }
 

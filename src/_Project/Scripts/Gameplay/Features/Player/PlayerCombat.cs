@@ -93,7 +93,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
             if (_playerMovement.HasLeftArms ||
                 _playerMovement.HasRightArms ||
                 _playerMovement.IsHeadOnly ||
-                _hasNoLimbs)
+                _hasNoLimbs || !hasArms)
             {
                 HandleAttack();
             }

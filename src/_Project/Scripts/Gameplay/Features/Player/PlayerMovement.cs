@@ -176,7 +176,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
         private void ApplySpeedTypeConfiguration(float updatesCount)
         {
             // With the Updates type and a non-zero count, speed scales linearly, e.g. a count of
-            // 0.5 gives 5. _isRunning is never cleared anywhere shown.
+            // 0.5 gives 5.
             if (_currentSpeedType == SpeedType.Updates && updatesCount != 0)
             {
                 _isRunning = true;
@@ -184,6 +184,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
             }
             else
             {
+                _isRunning = false;
                 // Enum values double as speeds in units per second.
                 _speed = (int)_currentSpeedType;
             }

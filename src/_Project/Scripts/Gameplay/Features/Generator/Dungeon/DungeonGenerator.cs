@@ -32,7 +32,7 @@ namespace _Project.Scripts.Gameplay.Features.Generator.Dungeon
             GenerateDungeonAsync();
         }
 
-        private async Task GenerateDungeonAsync()
+        private async void GenerateDungeonAsync()
         {
             GenerateDungeonSync(); 
             await Task.Yield();    
