@@ -57,7 +57,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
     
     public class PartsController : MonoBehaviour
     {
-        #region Serialize Fields (Organized & Modern)
+        #region Serialize Fields
 
         [SerializeField] private Parts[] _availableParts;
         [SerializeField] private PlayerMovement _playerMovement;
@@ -69,7 +69,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         #endregion
 
-        #region Private Fields (Organized & Modern)
+        #region Private Fields
 
         private float _updateCount;
         private bool _isTheHeadOnly;
@@ -81,21 +81,21 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         #endregion
         
-        #region Public Fields (Organized & Modern)
+        #region Public Fields
 
         public event Action OnPlayerDeath = () => { };
         private GameplayBootstrap _gameplayBootstrap;
 
         #endregion
         
-        #region Public Properties (Organized & Modern)
+        #region Public Properties
 
         public bool IsTheHeadOnly => _isTheHeadOnly;
         public bool IsHeadAndBodyOnly => _isHeadAndBodyOnly;
 
         #endregion
         
-        #region Test (Modern)
+        #region Test
 
         public void Test()
         {
@@ -105,7 +105,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         #endregion
 
-        #region Lifecycle (Organized & Modern)
+        #region Lifecycle
 
         private void Awake()
         {
@@ -231,7 +231,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         #endregion
 
-        #region Body State (Organized & Modern)
+        #region Body State
 
         private void UpdateBodyState()
         {

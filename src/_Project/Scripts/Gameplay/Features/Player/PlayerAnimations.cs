@@ -4,13 +4,13 @@ namespace _Project.Scripts.Gameplay.Features.Player
 {
     public class PlayerAnimations : MonoBehaviour
     {
-        #region Serialize Fields (Organized & Modern)
+        #region Serialize Fields
 
         [SerializeField] private Animator _animator;
 
         #endregion
 
-        #region Constants for Animator Parameters (Organized & Modern)
+        #region Constants for Animator Parameters
 
         private static readonly int SpeedHash = Animator.StringToHash("Speed");
         private static readonly string IsBlockName = "IsBlock";
@@ -21,14 +21,14 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         #endregion
         
-        #region Private Fields (Organized & Modern)
+        #region Private Fields
 
         private PlayerMovement _playerMovement;
         private PlayerCombat _playerCombat;
 
         #endregion
 
-        #region Lifecycle (Organized & Modern)
+        #region Lifecycle
 
         private void Awake()
         {

@@ -9,7 +9,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
     [RequireComponent(typeof(CharacterController))]
     public class PlayerMovement : MonoBehaviour
     {
-        #region Serialize Fields (Organized & Modern)
+        #region Serialize Fields
 
         [SerializeField] private Camera _playerCamera;
         [SerializeField] private Transform _playerModel;
@@ -40,7 +40,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         #endregion
 
-        #region Private Fields (Organized & Modern)
+        #region Private Fields
 
         /// <summary>
         /// Collider shapes per body state; the head-only state uses zero height, which leaves a
@@ -91,7 +91,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         #endregion
 
-        #region Public Properties (Organized & Modern)
+        #region Public Properties
 
         public float Speed => _speed;
         public SpeedType CurrentSpeedType => _currentSpeedType;
@@ -113,7 +113,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         #endregion
 
-        #region Lifecycle (Organized & Modern)
+        #region Lifecycle
 
         private void Awake()
         {
@@ -218,7 +218,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         #endregion
 
-        #region Update & FixedUpdate (Organized & Modern)
+        #region Update & FixedUpdate
 
         private void Update()
         {
