@@ -199,10 +199,9 @@ namespace _Project.Scripts.Gameplay.Features.Player
                 return;
             }
 
-            // True when at least one leg remains, despite the name; the same pattern recurs below.
-            bool hasBothLegs = _hasLeftLegs || _hasRightLegs;
+            bool hasAnyLegs = _hasLeftLegs || _hasRightLegs;
 
-            if (!hasBothLegs)
+            if (!hasAnyLegs)
             {
                 _characterController.height = NoLegsHeight;
                 _characterController.radius = NoLegsRadius;
@@ -289,12 +288,12 @@ namespace _Project.Scripts.Gameplay.Features.Player
             _targetMoveDirection.y = 0f;
             _targetMoveDirection.z = input.y;
 
-            bool hasBothArms = _hasRightArms || _hasLeftArms;
-            bool hasBothLegs = _hasRightLegs || _hasLeftLegs;
+            bool hasAnyArms = _hasRightArms || _hasLeftArms;
+            bool hasAnyLegs = _hasRightLegs || _hasLeftLegs;
 
             // A hop is requested only while grounded with no arms or legs and not head-only;
             // ApplyHopMovement consumes the request.
-            if (!hasBothArms && !hasBothLegs && _characterController.isGrounded && !_isHeadOnly)
+            if (!hasAnyArms && !hasAnyLegs && _characterController.isGrounded && !_isHeadOnly)
                 _hopRequested = true;
         }
 
@@ -309,8 +308,8 @@ namespace _Project.Scripts.Gameplay.Features.Player
                 return;
             }
 
-            bool hasBothArms = _hasRightArms || _hasLeftArms;
-            bool hasBothLegs = _hasRightLegs || _hasLeftLegs;
+            bool hasAnyArms = _hasRightArms || _hasLeftArms;
+            bool hasAnyLegs = _hasRightLegs || _hasLeftLegs;
 
             if (_isHeadOnly)
             {
@@ -318,27 +317,27 @@ namespace _Project.Scripts.Gameplay.Features.Player
                 return;
             }
 
-            if (!hasBothLegs && !hasBothArms)
+            if (!hasAnyLegs && !hasAnyArms)
             {
                 ApplyHopMovement();
                 return;
             }
 
-            if (!hasBothLegs && hasBothArms)
+            if (!hasAnyLegs && hasAnyArms)
             {
                 ApplyCrawlMovement();
                 return;
             }
 
-            // Unreachable in practice: hasBothLegs already means at least one leg, so both flags
+            // Unreachable in practice: hasAnyLegs already means at least one leg, so both flags
             // can never be false.
-            if (hasBothLegs && !_hasRightLegs && !_hasLeftLegs)
+            if (hasAnyLegs && !_hasRightLegs && !_hasLeftLegs)
             {
                 ApplyNoLegsMovement();
                 return;
             }
 
-            if (hasBothLegs && _hasRightLegs != _hasLeftLegs)
+            if (hasAnyLegs && _hasRightLegs != _hasLeftLegs)
             {
                 ApplyOneLegMovement();
                 return;
@@ -561,10 +560,8 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
             if (isMoving && stepsPerCycle > 0)
             {
-                // Interval shrinks with speed; the floor of 0.3 (HopCooldown reused) caps the rate
-                // at about 0.432 / 0.3 ≈ 1.44 s... i.e. the interval never drops below 1.44 s×
-                // slower-speed scaling inverted: at full speed steps come every 0.432 s, and at
-                // 0.3 or less every 1.44 s.
+                // The interval grows as speed drops, with HopCooldown reused as the floor (0.3): at
+                // full speed steps come every 0.432 s, and at 0.3 of it or less every 1.44 s.
                 float adjustedInterval = _footstepInterval / Mathf.Max(moveSpeedNormalized, HopCooldown);
 
                 _footstepTimer += Time.deltaTime;
