@@ -358,7 +358,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
         private void ApplyOneLegMovement()
         {
             // Fixed one-legged and slower modes ignore _speed, so speed buffs have no effect here.
-            float targetSpeed = 4f;
+            float targetSpeed = (int)SpeedType.OneLeg;
             float accel = _targetMoveDirection.sqrMagnitude > 0.001f ? _acceleration * 0.7f : _deceleration;
             Vector3 target = _targetMoveDirection * targetSpeed;
             _currentMoveDirection = Vector3.Lerp(_currentMoveDirection, target, 1 - Mathf.Exp(-accel * Time.fixedDeltaTime));
@@ -366,7 +366,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         private void ApplyNoLegsMovement()
         {
-            float targetSpeed = 2f;
+            float targetSpeed = (int)SpeedType.NoLegs;
             // NoLegsRadius and HopCooldown are reused as plain multipliers (0.4 and 0.3), not as a
             // radius or cooldown.
             float accel = _targetMoveDirection.sqrMagnitude > 0.001f ? _acceleration * NoLegsRadius : _deceleration;
@@ -377,7 +377,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         private void ApplyCrawlMovement()
         {
-            float speed = 1f;
+            float speed = (int)SpeedType.Crawl;
             float accel = _targetMoveDirection.sqrMagnitude > 0.001f ? _acceleration * HopCooldown : _deceleration;
             Vector3 target = _targetMoveDirection * speed;
             _currentMoveDirection = Vector3.Lerp(_currentMoveDirection, target,
@@ -386,7 +386,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         private void ApplyHopMovement()
         {
-            const float hopSpeed = 3f;
+            const float hopSpeed = (int)SpeedType.Hop;
 
             // The impulse is applied once per grounded hop; the cooldown stops a re-hop in the
             // first frames after landing.
@@ -415,7 +415,7 @@ namespace _Project.Scripts.Gameplay.Features.Player
 
         private void ApplyRollMovement()
         {
-            float rollSpeed = 5f;
+            float rollSpeed = (int)SpeedType.Roll;
             float accel = _targetMoveDirection.sqrMagnitude > 0.001f ? _acceleration * 0.6f : _deceleration;
             Vector3 target = _targetMoveDirection * rollSpeed;
             _currentMoveDirection =
