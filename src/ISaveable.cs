@@ -1,5 +1,5 @@
 public interface ISaveable<T>
 {
     T GetT();
-    void SetT(T type);
+    void SetT(T data);
 }

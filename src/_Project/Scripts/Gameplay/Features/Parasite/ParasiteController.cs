@@ -41,7 +41,7 @@ namespace _Project.Scripts.Gameplay.Features.Parasite
         private int _currentLevelParasite = 1;
         private int _currentSatietyThresholdParasite;
         private int _currentSatietyParasite;
-        private int amount = 1;
+        private int _feedAmount = 1;
 
         public int CurrentSatiety => _currentSatietyParasite;
         public int CurrentThreshold => _currentSatietyThresholdParasite;
@@ -62,9 +62,9 @@ namespace _Project.Scripts.Gameplay.Features.Parasite
             if (chosenBuff == null)
                 return;
             
-            // FeedParasite adds amount and then sets it back to 1, so the price counts for this
-            // one feeding only.
-            amount = chosenBuff.Price;
+            // FeedParasite adds _feedAmount and then sets it back to 1, so the price counts for
+            // this one feeding only.
+            _feedAmount = chosenBuff.Price;
             
             FeedParasite();
             
@@ -218,8 +218,8 @@ namespace _Project.Scripts.Gameplay.Features.Parasite
                 AnimateHungerVisual(Color.white, 0.2f);
             }
             
-            _currentSatietyParasite += amount;
-            amount = 1;
+            _currentSatietyParasite += _feedAmount;
+            _feedAmount = 1;
 
             // Loops so a big feeding can cross several thresholds, and leftover satiety carries
             // over. Example: threshold 50, satiety 48, +10 gives level up with 8 left and a new

@@ -162,8 +162,8 @@ namespace _Project.Scripts.Gameplay.Features.Player
             targetPart.PartType = BodyPart.None;
             UpdateBodyState();
             // Dependent parts are removed recursively; each call refreshes the body state again.
-            foreach (var part1 in targetPart.ReliantParts)
-                RemoveBodyPart(part1);
+            foreach (var reliantPart in targetPart.ReliantParts)
+                RemoveBodyPart(reliantPart);
 
             if (part == BodyPart.EyeLeft || part == BodyPart.EyeRight)
             {

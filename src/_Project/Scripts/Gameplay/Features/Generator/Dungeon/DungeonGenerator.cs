@@ -180,7 +180,7 @@ namespace _Project.Scripts.Gameplay.Features.Generator.Dungeon
 
         private float FindValidRotation(GameObject prefab, Direction requiredWorldDirection)
         {
-            DungeonRoom tempRoom = prefab.GetComponent<DungeonRoom>();
+            DungeonRoom prefabRoom = prefab.GetComponent<DungeonRoom>();
             List<int> angles = new() { 0, 90, 180, 270 };
 
             // Shuffles the angles so a random one wins among the valid rotations.
@@ -198,7 +198,7 @@ namespace _Project.Scripts.Gameplay.Features.Generator.Dungeon
                 // Maps a world direction to the prefab's local direction, where world = local +
                 // steps. For example, LEFT(3) at 90 degrees needs local DOWN(2).
                 int localNeeded = ((int)requiredWorldDirection - rotSteps + 4) % 4;
-                if (tempRoom.HasLocalDoor((Direction)localNeeded)) return angle;
+                if (prefabRoom.HasLocalDoor((Direction)localNeeded)) return angle;
             }
             // If no rotation fits, a random angle is used.
             return angles[0];
