@@ -238,11 +238,11 @@ public class EnemyMovement : MonoBehaviour
             // The attack point's own collider is skipped in case it is on a player layer.
             if (enemyCollider == selfCollider) continue;
 
-            var player = enemyCollider.GetComponent<_Project.Scripts.Gameplay.Features.Player.PlayerCombat>();
+            var player = enemyCollider.GetComponent<PlayerCombat>();
             if (player == null)
-                player = enemyCollider.GetComponentInParent<_Project.Scripts.Gameplay.Features.Player.PlayerCombat>();
+                player = enemyCollider.GetComponentInParent<PlayerCombat>();
             if (player == null)
-                player = enemyCollider.GetComponentInChildren<_Project.Scripts.Gameplay.Features.Player.PlayerCombat>();
+                player = enemyCollider.GetComponentInChildren<PlayerCombat>();
 
             var health = enemyCollider.GetComponent<_Project.Scripts.Gameplay.Features.Health.Health>();
             if (health == null)
